@@ -186,9 +186,9 @@ namespace Qualavio {
 			if (typeName == "UInt64") // 08
 				return "08" + ((UInt64) data).ToString();
 			if (typeName == "Single") // 09
-				return "09" + ((Single) data).ToString(culture);
+				return "09" + ((Single) data).ToString("R", culture);
 			if (typeName == "Double") // 10
-				return "10" + ((double) data).ToString(culture);
+				return "10" + ((double) data).ToString("R", culture);
 			if (typeName == "Char") // 11
 				return "11" + ((Char) data).ToString();
 			if (typeName == "String") // 12
