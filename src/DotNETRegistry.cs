@@ -224,35 +224,35 @@ namespace Qualavio {
 				case 0 : // nil
 					return null;
 				case 1 : // Byte
-					return (Byte) Byte.Parse(data.Substring(2, (data.Length -2)));
+					return Byte.Parse(data.Substring(2, (data.Length -2)));
 				case 2 : // int8
-					return (SByte) SByte.Parse(data.Substring(2, (data.Length -2)));
+					return SByte.Parse(data.Substring(2, (data.Length -2)));
 				case 3 : // Int16
-					return (Int16) Int16.Parse(data.Substring(2, (data.Length -2)));
+					return Int16.Parse(data.Substring(2, (data.Length -2)));
 				case 4 : // UInt16
-					return (UInt16) UInt16.Parse(data.Substring(2, (data.Length -2)));
+					return UInt16.Parse(data.Substring(2, (data.Length -2)));
 				case 5 : // int32
-					return (Int32) Int32.Parse(data.Substring(2, (data.Length -2)));
+					return Int32.Parse(data.Substring(2, (data.Length -2)));
 				case 6 : // UInt32
-					return (UInt32) UInt32.Parse(data.Substring(2, (data.Length -2)));
+					return UInt32.Parse(data.Substring(2, (data.Length -2)));
 				case 7 : // int64
-					return (Int64) Int64.Parse(data.Substring(2, (data.Length -2)));
+					return Int64.Parse(data.Substring(2, (data.Length -2)));
 				case 8 : //  UInt64
-					return (UInt64) UInt64.Parse(data.Substring(2, (data.Length -2)));
+					return UInt64.Parse(data.Substring(2, (data.Length -2)));
 				case 9 : // float
-					return (float) float.Parse(data.Substring(2, (data.Length -2)), culture);
+					return float.Parse(data.Substring(2, (data.Length -2)), culture);
 				case 10: // Double
-					return (Double) Double.Parse(data.Substring(2, (data.Length -2)), culture);
+					return Double.Parse(data.Substring(2, (data.Length -2)), culture);
 				case 11: // Char
 					// Only the first character after the tag is read; an input of length two
 					// throws.
-					return (Char) data[2];
+					return data[2];
 				case 12: // string
-					return (string) data.Substring(2, (data.Length -2));
+					return data.Substring(2, (data.Length -2));
 				case 13: // Bool
 					return (data.Substring(2, 1) == "T");
 				case 14: // Decimal
-					return (Decimal) Decimal.Parse(data.Substring(2, (data.Length -2)), culture);
+					return Decimal.Parse(data.Substring(2, (data.Length -2)), culture);
 				case 15: // Enumeration
 					int ix = data.IndexOf(':');
 					Type type = registry.GetTypeObjectForClassId(Int32.Parse(data.Substring(2, (ix -2))));
@@ -262,7 +262,7 @@ namespace Qualavio {
 				default:
 					// Any tag not listed above, including 42, is treated as an object id; unknown
 					// ids give null.
-					string s = (string) data.Substring(2, (data.Length -2));
+					string s = data.Substring(2, (data.Length -2));
 					object result = registry.ObjectForReference(s);
 					return result;
 			}
