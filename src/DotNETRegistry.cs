@@ -210,10 +210,8 @@ namespace Qualavio {
 			}
 			// Any other object is kept here and sent only as its id under tag 42, e.g. id 17
 			// becomes "4217".
-			string result = registry.Register(data);
 			// make sure someone catches this object later
-			string ret = "42" + result;
-			return ret;
+			return "42" + registry.Register(data);
 		}
 
 		public Object StringToObject (string data) {
@@ -262,9 +260,7 @@ namespace Qualavio {
 				default:
 					// Any tag not listed above, including 42, is treated as an object id; unknown
 					// ids give null.
-					string s = data.Substring(2, (data.Length -2));
-					object result = registry.ObjectForReference(s);
-					return result;
+					return registry.ObjectForReference(data.Substring(2, (data.Length -2)));
 			}
 		}
 
