@@ -66,9 +66,9 @@ namespace Qualavio {
 					resultkey = wrapper.TheKey;
 				}
 			} else {
-				ArrayList newQ = new ArrayList();
-				resultkey = AddToLists (newQ, anObject);
-				objectToKey.Add(classname, newQ);
+				ArrayList newObjectVector = new ArrayList();
+				resultkey = AddToLists (newObjectVector, anObject);
+				objectToKey.Add(classname, newObjectVector);
 			}
 			return resultkey;
 		}
@@ -116,14 +116,14 @@ namespace Qualavio {
 			ArrayList anObjectVector = (ArrayList) objectToKey[key];
 			ManagedProfiler.Stop(30);
 			ManagedProfiler.Start(40);
-			int nextIndex = GetIndex(anObjectVector, anObject);
+			int anIndex = GetIndex(anObjectVector, anObject);
 			ManagedProfiler.Stop(40);
 			ManagedProfiler.Start(50);
 			
 			// Both tables are filled together in AddToLists, so an id present in one but missing
 			// from the other means they have drifted apart.
-			if (nextIndex >= 0 ) 
-				anObjectVector.RemoveAt(nextIndex);
+			if (anIndex >= 0 ) 
+				anObjectVector.RemoveAt(anIndex);
 			else
 				throw new Exception("inconsitent registry error 2");
 			ManagedProfiler.Stop(50);
